@@ -181,16 +181,16 @@ namespace KNmRproaBD
         /// </summary>
         public object AS_DataRequest(string ProviderName, object Data)
         {
-            object[] objArGen;
-            if (!(Data is DBNull))
-                objArGen = (object[])Data;
-            else
-            {
-                objArGen = new object[1];
-                objArGen[0] = "";
-            }
+            object[] objArGen = null;
             try
             {
+                if (!(Data is DBNull))
+                    objArGen = (object[])Data;
+                else
+                {
+                    objArGen = new object[1];
+                    objArGen[0] = "";
+                }
                 return com.AS_DataRequest(ProviderName, objArGen);
             }
             catch (System.ServiceModel.FaultException faultEx)
