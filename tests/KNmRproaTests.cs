@@ -1,7 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
 using System.Threading;
-using KNmRproaBD;
 using Xunit;
 
 namespace KNmRproaBD.Tests
