@@ -51,8 +51,8 @@ namespace KNmRproaBD
         private void InicializaServer()
         {
             Set_Appserver(g_valueA, g_valueB);
-            // A CommunicationException or timeout here makes ProgramLogin return 0, so that case
-            // is not thrown as an error.
+            // A CommunicationException or timeout here makes ProgramLogin return 1 as well, so the
+            // call is not repeated on a channel without a session.
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
                 throw new COMException(g_Txterror);
         }
@@ -320,7 +320,7 @@ namespace KNmRproaBD
 
         /// <summary>
         /// Stores the login data before sending it, so that a later reconnect can repeat the same
-        /// login. A lost connection or a timeout returns 0 with the error text, and p_data_out is
+        /// login. A lost connection or a timeout returns 1 with the error text, and p_data_out is
         /// set to 0.
         /// </summary>
         public Int32 ProgramLogin(object p_data_in, out object p_data_out, out String p_txtError)
@@ -345,13 +345,13 @@ namespace KNmRproaBD
             {
                 p_data_out = 0;
                 p_txtError = cex.Message;
-                return 0;
+                return 1;
             }
             catch (TimeoutException e)
             {
                 p_data_out = 0;
                 p_txtError = e.Message;
-                return 0;
+                return 1;
             }
             catch (Exception ex)
             {
@@ -567,12 +567,14 @@ namespace KNmRproaBD
         #region ClienteCom
         /// <summary>
         /// Stores the endpoint arguments for later reconnects, then replaces the current channel.
-        /// The old channel is not closed here.
+        /// The old channel, often faulted, is aborted first so that its connection is released.
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
             g_valueA = valueA;
             g_valueB = valueB;
+            if (com != null)
+                ((IClientChannel)com).Abort();
             KactusDiscovery.ServiceWrapper<IKNmRproaWCF> Con = new KactusDiscovery.ServiceWrapper<IKNmRproaWCF>(valueA, valueB);
             com = Con.Channel;
         }
