@@ -575,8 +575,7 @@ namespace KNmRproaBD
             g_valueB = valueB;
             if (com != null)
                 ((IClientChannel)com).Abort();
-            KactusDiscovery.ServiceWrapper<IKNmRproaWCF> Con = new KactusDiscovery.ServiceWrapper<IKNmRproaWCF>(valueA, valueB);
-            com = Con.Channel;
+            com = new ServiceWrapper<IKNmRproaWCF>(valueA, valueB).Channel;
         }
 
         void OnChannelFaulted(object sender, EventArgs e)
@@ -593,7 +592,7 @@ namespace KNmRproaBD
                 if (((IClientChannel)com).State == CommunicationState.Faulted)
                     ((IClientChannel)com).Abort();
                 else
-                    ((IClientChannel)(IClientChannel)com).Close();
+                    ((IClientChannel)com).Close();
         }
         #endregion ClienteCom
 
