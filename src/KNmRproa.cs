@@ -540,21 +540,18 @@ namespace KNmRproaBD
             catch (CommunicationException)
             {
                 InicializaServer();
-                object[] objArGen3, objArGen4;
-                objArGen3 = (object[])pDataIN;
-                Int32 xRetorno2 = com.EjecutarSQL(objArGen3, out objArGen4, out pStError);
-                pDataOUT = objArGen4;
-                return xRetorno2;
-
+                objArGen = (object[])pDataIN;
+                xRetorno = com.EjecutarSQL(objArGen, out objArGen2, out pStError);
+                pDataOUT = objArGen2;
+                return xRetorno;
             }
             catch (TimeoutException)
             {
                 InicializaServer();
-                object[] pObjDataOut, pObjData2;
-                pObjData2 = (object[])pDataIN;
-                Int32 pIntRetona = com.EjecutarSQL(pObjData2, out pObjDataOut, out pStError);
-                pDataOUT = pObjDataOut;
-                return pIntRetona;
+                objArGen = (object[])pDataIN;
+                xRetorno = com.EjecutarSQL(objArGen, out objArGen2, out pStError);
+                pDataOUT = objArGen2;
+                return xRetorno;
             }
             catch (Exception ex)
             {
