@@ -473,10 +473,7 @@ namespace KNmRproaBD
         {
             try
             {
-                object[] objArGen;
-                objArGen = (object[])pDataIN;
-                Int32 xRetorno=com.GenerarRMT(objArGen);
-                return xRetorno;
+                return com.GenerarRMT((object[])pDataIN);
             }
             catch (System.ServiceModel.FaultException faultEx)
             {
@@ -498,9 +495,7 @@ namespace KNmRproaBD
         {
             try
             {
-                object[] objArGen;
-                objArGen = (object[])pDataIN;
-                com.AsignaEmpresa(objArGen);
+                com.AsignaEmpresa((object[])pDataIN);
             }
             catch (System.ServiceModel.FaultException faultEx)
             {
