@@ -134,7 +134,7 @@ namespace KNmRproaBD
             if (Params is DBNull)
                 Params = "";
             object[] pObjParams;
-            if (Params is object[] && !(Params is DBNull))
+            if (Params is object[])
             {
                 pObjParams = (object[])Params;
             }
