@@ -133,20 +133,20 @@ namespace KNmRproaBD.Tests
         [Fact]
         public void LostSession_ReconnectsOrReports()
         {
-            KNmRproa client = Connect(AppServer.Program.Start(0, 1));
+            KNmRproa client = Connect(AppServer.Program.Start(0, 3));
             object result;
             string provider = Apply(client, out result);
             object dataOut;
             string error;
-            Thread.Sleep(2000);
+            Thread.Sleep(4000);
             Assert.Equal(0, client.EjecutarSQL(new object[] { "SELECT 1" }, out dataOut, out error));
             Assert.Equal(new object[] { "SELECT 1" }, dataOut);
-            Thread.Sleep(2000);
+            Thread.Sleep(4000);
             object parameters = DBNull.Value;
             object ownerData = null;
             int recsOut;
             Assert.Equal(new object[] { "fila 1", "fila 2" }, client.AS_GetRecords(provider, -1, out recsOut, 0, "", ref parameters, ref ownerData));
-            Thread.Sleep(2000);
+            Thread.Sleep(4000);
             Assert.EndsWith(Inactivity, Assert.Throws<COMException>(() => client.Generic(new object[] { 1 }, out dataOut)).Message);
             Assert.EndsWith(Inactivity, Assert.Throws<COMException>(() => client.BuscarFechaServidor()).Message);
             Assert.DoesNotContain(Inactivity, Assert.Throws<COMException>(() => client.AS_Execute(provider, "", ref parameters, ref ownerData)).Message);
